@@ -39,5 +39,9 @@ public class GameManager : MonoBehaviour
 
     public void GoToComment()
     {
+        if (Application.platform == RuntimePlatform.IPhonePlayer)
+        {
+            _goComment();
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Audio;
-using Assets.Scripts.Common;
 using CollisionCheck;
 using DG.Tweening;
 using UnityEngine;

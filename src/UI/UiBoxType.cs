@@ -1,0 +1,15 @@
+namespace Assets.Scripts.UI
+{
+    public enum UiBoxType
+    {
+        MainUi,
+        GameUi,
+        GameEndUi,
+        GameMenuUi,
+        GuideUi,
+        AskUi,
+        TipUi,
+        BallChangeUi,
+        ChallengeSelectUi,
+    }
+}
