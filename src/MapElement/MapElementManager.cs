@@ -48,6 +48,7 @@ namespace Assets.Scripts.MapElement
             ElementType.CollisionRaw,
             ElementType.CollisionColumn,
             ElementType.CollisionRange,
+            ElementType.RandomVelocity,
         };
 
         private readonly List<ElementBase> allElements = new List<ElementBase>();
@@ -385,8 +386,8 @@ namespace Assets.Scripts.MapElement
         /// <summary>
         /// Appends one 13-slot row to the queue and fills queue row `raw`. It places 3–7 blocks
         /// (the max of Random.Range is exclusive) in distinct columns, all with HP countBase, plus
-        /// one bomb in a column without a block. Each loop can end because at most 7 of the 13
-        /// columns hold blocks.
+        /// one bomb in a column without a block, then pickups in columns left empty. Each loop can
+        /// end because at most 7 of the 13 columns hold blocks and at most 11 hold anything.
         /// </summary>
         private void RandomAddTopElement(int countBase, int raw)
         {
@@ -452,17 +453,12 @@ namespace Assets.Scripts.MapElement
                 }
             }
 
-            // A collision power-up appears in roughly one row in ten. It avoids both block columns
-            // and the bomb column.
+            // A collision or random-velocity power-up appears in roughly one row in ten. It avoids
+            // both block columns and the bomb column.
             var isGenerateBlockUpgradeMagic =
                 UnityEngine.Random.Range(0, LEVEL_UP_INTERVAL) == 0;
 
-            if (!isGenerateBlockUpgradeMagic)
-            {
-                return;
-            }
-
-            while (true)
+            while (isGenerateBlockUpgradeMagic)
             {
                 var ran = UnityEngine.Random.Range(0, 13);
                 if (indexList.Contains(ran) || randomBombIndex == ran)
@@ -475,6 +471,32 @@ namespace Assets.Scripts.MapElement
 
                 blockTypeList[ran + 13 * raw] = (int) elementType;
 
+                break;
+            }
+
+            // Every row gets a ball pickup, and half of the rows a coin pickup, each in a column
+            // that the row leaves empty.
+            AddInEmptyColumn(ElementType.AddBallElement, raw);
+            if (UnityEngine.Random.Range(0, 2) == 1)
+            {
+                AddInEmptyColumn(ElementType.AddCoinElement, raw);
+            }
+        }
+
+        /// <summary>
+        /// Puts the element in a random column whose slot in queue row `raw` is still empty.
+        /// </summary>
+        private void AddInEmptyColumn(ElementType elementType, int raw)
+        {
+            while (true)
+            {
+                var ran = UnityEngine.Random.Range(0, 13);
+                if (blockTypeList[ran + 13 * raw] != 0)
+                {
+                    continue;
+                }
+
+                blockTypeList[ran + 13 * raw] = (int) elementType;
                 break;
             }
         }
