@@ -340,7 +340,8 @@ namespace Assets.Scripts.Ball
                 addTempBallCount = 0;
             }
 
-            lastStepBallCount = CanShotBallCount.Value;
+            // The recalled balls are still sliding back and count once they land.
+            lastStepBallCount = CanShotBallCount.Value + allShotBalls.Count;
             lastShootPoint = ShootPoint;
         }
 
