@@ -103,6 +103,11 @@ namespace Tests
                 var y = MapElementManager.GetX_Y(block.Index).y;
                 Assert.InRange(block.Num, y - 8, y - 6);
             }
+            // Each generated row has one ball pickup, and half of them a coin pickup.
+            var rows = Host.Board().GroupBy(e => MapElementManager.GetX_Y(e.Index).y).ToList();
+            Assert.All(rows, row => Assert.Single(row, e => e.Type == ElementType.AddBallElement));
+            Assert.All(rows, row => Assert.InRange(row.Count(e => e.Type == ElementType.AddCoinElement), 0, 1));
+            Assert.Contains(Host.Board(), e => e.Type == ElementType.AddCoinElement);
             Assert.Equal(3, Controller.CanShotBallCount.Value);
             Assert.Equal("3", Text(UiBoxType.GameUi, "BallCount/Text"));
             Assert.Equal(0, Wealth.CurrentLevelCoin.Value);
