@@ -99,7 +99,7 @@ namespace UnityEngine
         public static void InitState(int seed) { random = new System.Random(seed); }
 
         /// <summary>max is exclusive.</summary>
-        public static int Range(int min, int max) => min < max ? random.Next(min, max) : min;
+        public static int Range(int min, int max) => random.Next(min, max);
 
         /// <summary>max is inclusive.</summary>
         public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
