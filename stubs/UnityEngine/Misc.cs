@@ -78,7 +78,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float aspect { get; set; } = 9f / 16f;
-        public float orthographicSize { get; set; } = 5;
+        public float orthographicSize { get; set; }
     }
 
     public class AudioClip : Object

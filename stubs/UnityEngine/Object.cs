@@ -24,7 +24,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
 
-        public GameObject(string name = "GameObject", params Type[] components)
+        public GameObject(string name, params Type[] components)
         {
             this.name = name;
             transform = (Transform)AddComponent(components.Contains(typeof(RectTransform)) ? typeof(RectTransform) : typeof(Transform));
