@@ -318,6 +318,12 @@ namespace Tests
             Shoot(0, 0, 4);
             Assert.Equal(1, Controller.CanShotBallCount.Value);
             Assert.True(Host.Click("AddBall"));
+            // Balls added and not shot end with their round.
+            Host.Click("Pause");
+            Host.Click("Retry");
+            Host.Click("Sure");
+            Shoot(0, 0, 8);
+            Assert.Equal(1, Controller.CanShotBallCount.Value);
         }
 
         [Fact]

@@ -102,6 +102,8 @@ namespace Assets.Scripts.Ball
 
             DespawnLastGameBall();
 
+            // Temp balls of a round left without shooting do not carry over.
+            addTempBallCount = 0;
             CanShotBallCount.Value = wealthManager.CurrentBallCount.Value;
             // Resets the shoot point and takes the first undo snapshot after 0.2 s.
             StartCoroutine(LateInitBallCount());
@@ -249,7 +251,10 @@ namespace Assets.Scripts.Ball
         private void ReturnLastStepState()
         {
             ShootPoint = lastShootPoint;
-            StopCoroutine(shootCoroutine);
+            if (shootCoroutine != null)
+            {
+                StopCoroutine(shootCoroutine);
+            }
             //球池还原上一步的状态
             for (int i = allShotBalls.Count - 1; i >= 0; i--)
             {
@@ -353,9 +358,8 @@ namespace Assets.Scripts.Ball
             var addBallRotate = effectPool.Spawn("AddBallRotate");
             effectPool.Despawn(addBallRotate, 1);
             addBallRotate.position = ShootPoint;
-            // Replaces any earlier temp count rather than adding to it.
-            addTempBallCount = count;
-            CanShotBallCount.Value += addTempBallCount;
+            addTempBallCount += count;
+            CanShotBallCount.Value += count;
         }
 
         public void OnDrag(PointerEventData eventData)
