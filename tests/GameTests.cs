@@ -172,14 +172,16 @@ namespace Tests
             StartEmpty();
             Put(7, 5, ElementType.BombBlock);
             Put(6, 6, ElementType.SquareBlock, 9);
-            Put(8, 5, ElementType.SquareBlock, 9);
-            Put(8, 4, ElementType.ColumnBombBlock);
+            Put(8, 5, ElementType.ColumnBombBlock);
+            Put(8, 4, ElementType.SquareBlock, 9);
             Put(8, 10, ElementType.SquareBlock, 9);
             Put(3, 4, ElementType.SquareBlock, 9);
             Shoot(0, 0, 0.5f);
-            // The range bomb takes its three neighbours; the column bomb among them clears column 8.
+            // The range bomb takes its three neighbours; the column bomb among them clears column 8,
+            // so (8, 4), in both blasts, counts once.
             Assert.Equal(new[] { MapElementManager.GetIndex(3, 4) }, Host.Board().Select(e => e.Index));
             Assert.Equal(10 + 20 + 30 + 40 + 50, Manager.CurrentLevelScore.Value);
+            Assert.Equal(5, Manager.CurrentLevelBreakBlock.Value);
         }
 
         [Fact]

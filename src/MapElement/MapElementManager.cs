@@ -525,10 +525,15 @@ namespace Assets.Scripts.MapElement
 
         /// <summary>
         /// The score grows within a turn: the n-th block broken this turn scores 10 * n, so three
-        /// breaks give 10 + 20 + 30 = 60.
+        /// breaks give 10 + 20 + 30 = 60. A block that a chained blast already took counts once.
         /// </summary>
         public void DespawnBlock(Transform trs)
         {
+            if (trs.GetComponent<ElementBase>().IsDespawn)
+            {
+                return;
+            }
+
             DespawnElement(trs);
 
             breakBlockCount++;
@@ -543,10 +548,16 @@ namespace Assets.Scripts.MapElement
 
         /// <summary>
         /// The bomb is despawned before its blast. That marks it and removes it from allElements,
-        /// so a neighbouring bomb's blast cannot find it again and recurse back into it.
+        /// so a neighbouring bomb's blast cannot find it again and recurse back into it, and a
+        /// blast whose list was taken before it went off does not set it off again.
         /// </summary>
         public void DespawnBomb(Transform trs, BombType type, int index)
         {
+            if (trs.GetComponent<ElementBase>().IsDespawn)
+            {
+                return;
+            }
+
             DespawnBlock(trs);
             switch (type)
             {
