@@ -244,10 +244,9 @@ namespace Example
             if (name == "ScoreTip") return Inactive(name, typeof(TextMesh), typeof(BlockScoreTip));
             var type = Enum.Parse<ElementType>(name);
             var element = Inactive(name);
-            // Every piece but the bombs plays its outline on a hit.
-            Child(element.transform, "Outline", typeof(SpriteOutline));
             if (type < ElementType.CollisionRaw)
             {
+                Child(element.transform, "Outline", typeof(SpriteOutline));
                 element.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
                 element.AddComponent<TextMesh>();
                 var block = type < ElementType.BombBlock ? element.AddComponent<Block>() : element.AddComponent<BombBlock>();

@@ -53,6 +53,8 @@ namespace Assets.Scripts.MapElement
 
         private void PlayCollisionTweener()
         {
+            // Pieces without an outline child have no tweens to play.
+            if (FadeOutline == null) return;
             FadeOutline.PlayForward();
             ExpandOutline.PlayForward();
             // Fade and expand share the same 0.1 second duration, so the fade's completion also
