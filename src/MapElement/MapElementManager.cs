@@ -270,11 +270,17 @@ namespace Assets.Scripts.MapElement
         }
 
         /// <summary>
-        /// Resets score, counters, warning and both queue lists, and empties the board, so a new
-        /// game starts from an empty queue.
+        /// Returns the undo snapshot to the pool, resets score, counters, warning and both queue
+        /// lists, and empties the board, so a new game starts from an empty queue.
         /// </summary>
         private void ClearLastGameElement()
         {
+            foreach (var element in lastStepAllElements.Where(e => !e.IsDespawn))
+            {
+                element.IsDespawn = true;
+                elementPool.Despawn(element.transform);
+            }
+
             lastStepAllElements.Clear();
             breakBlockCount = 0;
             CurrentLevelScore.Value = 0;
