@@ -247,7 +247,7 @@ namespace Assets.Scripts.MapElement
             // 8 empty rows plus 5 generated rows queue 169 entries, so queue slot i is placed at
             // grid index i. Walking from the top index down lets RemoveAt leave the unread lower
             // slots where they are, so both lists end up empty.
-            for (var i = 13 * MAX_X - 1; i >= 0; i--)
+            for (var i = MAX_Y * MAX_X - 1; i >= 0; i--)
             {
                 var type = blockTypeList[i];
                 var count = blockHpList[i];
@@ -410,7 +410,7 @@ namespace Assets.Scripts.MapElement
 
             while (indexList.Count < count)
             {
-                var index = UnityEngine.Random.Range(0, 13);
+                var index = UnityEngine.Random.Range(0, MAX_X);
 
                 if (indexList.Contains(index))
                 {
@@ -426,21 +426,21 @@ namespace Assets.Scripts.MapElement
 
             for (var i = 0; i < indexList.Count; i++)
             {
-                blockTypeList[indexList[i] + 13 * raw] = (int) typeList[i];
-                blockHpList[indexList[i] + 13 * raw] = countBase;
+                blockTypeList[indexList[i] + MAX_X * raw] = (int) typeList[i];
+                blockHpList[indexList[i] + MAX_X * raw] = countBase;
             }
 
             int randomBombIndex;
             while (true)
             {
-                randomBombIndex = UnityEngine.Random.Range(0, 13);
+                randomBombIndex = UnityEngine.Random.Range(0, MAX_X);
                 if (!indexList.Contains(randomBombIndex))
                 {
                     break;
                 }
             }
 
-            blockTypeList[randomBombIndex + 13 * raw] = (int) ElementType.BombBlock;
+            blockTypeList[randomBombIndex + MAX_X * raw] = (int) ElementType.BombBlock;
 
             // A column bomb appears in half of the rows.
             var isGenerateColumn = UnityEngine.Random.Range(0, 2) == 1;
@@ -448,13 +448,13 @@ namespace Assets.Scripts.MapElement
             {
                 while (true)
                 {
-                    var ran = UnityEngine.Random.Range(0, 13);
+                    var ran = UnityEngine.Random.Range(0, MAX_X);
                     if (indexList.Contains(ran))
                     {
                         continue;
                     }
 
-                    blockTypeList[ran + 13 * raw] = (int) ElementType.ColumnBombBlock;
+                    blockTypeList[ran + MAX_X * raw] = (int) ElementType.ColumnBombBlock;
                     break;
                 }
             }
@@ -466,7 +466,7 @@ namespace Assets.Scripts.MapElement
 
             while (isGenerateBlockUpgradeMagic)
             {
-                var ran = UnityEngine.Random.Range(0, 13);
+                var ran = UnityEngine.Random.Range(0, MAX_X);
                 if (indexList.Contains(ran) || randomBombIndex == ran)
                 {
                     continue;
@@ -475,7 +475,7 @@ namespace Assets.Scripts.MapElement
                 var ty = UnityEngine.Random.Range(0, randomElementType.Count);
                 var elementType = randomElementType[ty];
 
-                blockTypeList[ran + 13 * raw] = (int) elementType;
+                blockTypeList[ran + MAX_X * raw] = (int) elementType;
 
                 break;
             }
@@ -496,13 +496,13 @@ namespace Assets.Scripts.MapElement
         {
             while (true)
             {
-                var ran = UnityEngine.Random.Range(0, 13);
-                if (blockTypeList[ran + 13 * raw] != 0)
+                var ran = UnityEngine.Random.Range(0, MAX_X);
+                if (blockTypeList[ran + MAX_X * raw] != 0)
                 {
                     continue;
                 }
 
-                blockTypeList[ran + 13 * raw] = (int) elementType;
+                blockTypeList[ran + MAX_X * raw] = (int) elementType;
                 break;
             }
         }

@@ -83,7 +83,7 @@ namespace Assets.Scripts.UI.UiBoxes
             elementManager.CurrentStep.Subscribe((int step) =>
             {
                 // The slider shows progress within a 10-step cycle: step 23 shows 0.3.
-                progressSlider.value = (step % 10) / 10f;
+                progressSlider.value = (step % MapElementManager.LEVEL_UP_INTERVAL) / (float)MapElementManager.LEVEL_UP_INTERVAL;
             });
             wealthManager.CurrentLevel.Subscribe((int lv) =>
             {
