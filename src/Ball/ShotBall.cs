@@ -11,7 +11,7 @@ namespace Assets.Scripts.Ball
         private float forceSqrLen;
         private Rigidbody2D rig;
         private GameController gameController;
-        private Collider2D collider2;
+        private Collider2D ballCollider;
         private bool isDespawn;
 
         /// <summary>
@@ -26,11 +26,11 @@ namespace Assets.Scripts.Ball
             set
             {
                 isDespawn = value;
-                if (!collider2)
+                if (!ballCollider)
                 {
-                    collider2 = GetComponent<Collider2D>();
+                    ballCollider = GetComponent<Collider2D>();
                 }
-                collider2.enabled = !isDespawn;
+                ballCollider.enabled = !isDespawn;
             }
         }
 

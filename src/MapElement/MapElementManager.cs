@@ -729,18 +729,18 @@ namespace Assets.Scripts.MapElement
 
             for (var j = blocks.Count - 1; j >= 0; j--)
             {
-                if (!(blocks[j] is Block block1))
+                if (!(blocks[j] is Block block))
                 {
                     continue;
                 }
 
-                if (block1 is BombBlock bombBlock)
+                if (block is BombBlock bombBlock)
                 {
                     DespawnBomb(bombBlock.transform, bombBlock.BombType, bombBlock.Index);
                 }
                 else
                 {
-                    DespawnBlock(block1.transform);
+                    DespawnBlock(block.transform);
                 }
             }
 
@@ -764,18 +764,18 @@ namespace Assets.Scripts.MapElement
 
             for (var j = blocks.Count - 1; j >= 0; j--)
             {
-                if (!(blocks[j] is Block block1))
+                if (!(blocks[j] is Block block))
                 {
                     continue;
                 }
 
-                if (block1 is BombBlock bombBlock)
+                if (block is BombBlock bombBlock)
                 {
                     DespawnBomb(bombBlock.transform, bombBlock.BombType, bombBlock.Index);
                 }
                 else
                 {
-                    DespawnBlock(block1.transform);
+                    DespawnBlock(block.transform);
                 }
             }
 
@@ -808,25 +808,25 @@ namespace Assets.Scripts.MapElement
 
             for (var j = blocks.Count - 1; j >= 0; j--)
             {
-                if (!(blocks[j] is Block block1))
+                if (!(blocks[j] is Block block))
                 {
                     continue;
                 }
 
-                block1.Num--;
+                block.Num--;
 
-                if (block1.Num > 0)
+                if (block.Num > 0)
                 {
                     continue;
                 }
 
-                if (block1 is BombBlock bombBlock)
+                if (block is BombBlock bombBlock)
                 {
                     DespawnBomb(bombBlock.transform, bombBlock.BombType, bombBlock.Index);
                 }
                 else
                 {
-                    DespawnBlock(block1.transform);
+                    DespawnBlock(block.transform);
                 }
             }
 
@@ -847,25 +847,25 @@ namespace Assets.Scripts.MapElement
 
             for (var j = blocks.Count - 1; j >= 0; j--)
             {
-                if (!(blocks[j] is Block block1))
+                if (!(blocks[j] is Block block))
                 {
                     continue;
                 }
 
-                block1.Num--;
+                block.Num--;
 
-                if (block1.Num > 0)
+                if (block.Num > 0)
                 {
                     continue;
                 }
 
-                if (block1 is BombBlock bombBlock)
+                if (block is BombBlock bombBlock)
                 {
                     DespawnBomb(bombBlock.transform, bombBlock.BombType, bombBlock.Index);
                 }
                 else
                 {
-                    DespawnBlock(block1.transform);
+                    DespawnBlock(block.transform);
                 }
             }
 
