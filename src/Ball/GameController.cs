@@ -160,21 +160,21 @@ namespace Assets.Scripts.Ball
             var degree = angle / 180 * Mathf.PI;
             var x = -Mathf.Cos(degree);
             var y = Mathf.Sqrt(1 - x * x);
-            var normal = new Vector2(x, y);
+            var direction = new Vector2(x, y);
             var filter = new ContactFilter2D() { useTriggers = false };
             var hits = new RaycastHit2D[1];
             // Only the first non-trigger hit is used. If nothing is hit, hits[0] stays default and
             // its point is the origin.
-            Physics2D.Raycast(ShootPoint, normal, filter, hits);
+            Physics2D.Raycast(ShootPoint, direction, filter, hits);
             var hit = hits[0];
             var point = hit.point;
             float mag = (point - (Vector2)ShootPoint).magnitude;
 
             // Reflects the aim vector d about the hit normal n: r = d - 2(d·n)n.
-            var inResultPos = 2 * Vector2.Dot((point - (Vector2)ShootPoint), hit.normal) * hit.normal; //入射线向量在集合平面法线上的投影向量的两倍
-            var forceVex = (point - (Vector2)ShootPoint) - inResultPos;
+            var doubleProjection = 2 * Vector2.Dot((point - (Vector2)ShootPoint), hit.normal) * hit.normal; //入射线向量在集合平面法线上的投影向量的两倍
+            var reflectVector = (point - (Vector2)ShootPoint) - doubleProjection;
             var force = (point - (Vector2)ShootPoint).normalized;
-            var refract = forceVex.normalized;
+            var reflectDirection = reflectVector.normalized;
             forceDirction = force;
             for (int i = 0; i < aimTip.childCount; i++)
             {
@@ -187,7 +187,7 @@ namespace Assets.Scripts.Ball
                     // reflection, counted from the hit. With mag 1.0 the offset is 3, so dot i=3
                     // lands 0.3 beyond the hit point.
                     var offset = (int)(mag / 0.3f);
-                    item = refract * 0.3f * (i + 1 - offset);
+                    item = reflectDirection * 0.3f * (i + 1 - offset);
                     tf.position = point + item;
                 }
                 else
@@ -317,8 +317,7 @@ namespace Assets.Scripts.Ball
             var tweener = trs.DOMove(ShootPoint, 0.2f);
             tweener.OnComplete(() =>
             {
-                var shootBall = trs.GetComponent<ShotBall>();
-                allShotBalls.Remove(shootBall);
+                allShotBalls.Remove(shotBall);
                 ballPool.Despawn(trs);
                 CanShotBallCount.Value++;
             });
