@@ -25,19 +25,19 @@ namespace Assets.Scripts.MapElement
             }
             // Rises 0.5 over 1 s, relative to where it spawned.
             transform.DOMoveY(0.5f, 1).SetRelative();
-            var pos = DOTween.Sequence();
-            var atl = DOTween.Sequence();
-            pos.Append(transform.DOScaleX(1.3f, 0.2f));
-            pos.Append(transform.DOScaleX(1f, 0.2f));
-            atl.Append(transform.DOScaleY(1.2f, 0.2f));
-            atl.Append(transform.DOScaleY(1f, 0.2f));
+            var xPulseAndFade = DOTween.Sequence();
+            var yPulse = DOTween.Sequence();
+            xPulseAndFade.Append(transform.DOScaleX(1.3f, 0.2f));
+            xPulseAndFade.Append(transform.DOScaleX(1f, 0.2f));
+            yPulse.Append(transform.DOScaleY(1.2f, 0.2f));
+            yPulse.Append(transform.DOScaleY(1f, 0.2f));
             // An X pulse of 0.4 s then a fade of 0.6 s, 1 s in total; the Y pulse starts 0.2 s
             // later.
-            pos.Append(DOTween.ToAlpha(()=>textMesh.color, x => textMesh.color = x, 0, 0.6f));
+            xPulseAndFade.Append(DOTween.ToAlpha(()=>textMesh.color, x => textMesh.color = x, 0, 0.6f));
 
-            pos.Play();
-            atl.SetDelay(0.2f).Play();
-            pos.OnComplete(() =>
+            xPulseAndFade.Play();
+            yPulse.SetDelay(0.2f).Play();
+            xPulseAndFade.OnComplete(() =>
             {
                 // Alpha is restored before despawn so the next spawn starts visible.
                 textMesh.color = Color.white;
