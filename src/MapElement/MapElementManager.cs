@@ -1033,8 +1033,7 @@ namespace Assets.Scripts.MapElement
 
         public void AddMapElement(int x, int y, ElementType elementType)
         {
-            var index = GetIndex(x, y);
-            AddMapElement(index, elementType);
+            AddMapElement(GetIndex(x, y), elementType);
         }
 
         public ElementBase AddMapElement(int index, ElementType elementType)

@@ -15,8 +15,7 @@ namespace Assets.Scripts.MapElement
             var rad = UnityEngine.Random.Range(Mathf.PI / 6, Mathf.PI * 5 / 6);
             var cos = Mathf.Cos(rad);
             var sin = Mathf.Sin(rad);
-            Vector2 v = new Vector2(cos, sin) * speed;
-            collRig.velocity = v;
+            collRig.velocity = new Vector2(cos, sin) * speed;
         }
     }
 }

@@ -28,8 +28,7 @@ namespace Assets.Scripts.Tools
             // "25K". 10000 itself stays as a plain number.
             if (number > 10000)
             {
-                string value = CutPoint(number / 1000);
-                result = $"{value}K";
+                result = $"{CutPoint(number / 1000)}K";
             }
             else
             {
